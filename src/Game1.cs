@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
-using System.Windows.Forms;
 using iniFile;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -285,10 +284,9 @@ namespace Model3D
             {
                 using (System.Drawing.Graphics gfxScreenshot = System.Drawing.Graphics.FromImage(bitmap))
                 {
-                    Form form = (Form)Control.FromHandle(this.Window.Handle);
-                    // The 3 and 24 pixel offsets skip the window border and title bar so only the
+                    // ClientBounds starts at the drawn area's top left on the screen, so only the
                     // rendered area is copied.
-                    gfxScreenshot.CopyFromScreen(new Point(form.Location.X + 3, form.Location.Y + 24), Point.Empty, rect.Size);
+                    gfxScreenshot.CopyFromScreen(new Point(Window.ClientBounds.X, Window.ClientBounds.Y), Point.Empty, rect.Size);
                 }
 
                 // The file overwrites any earlier shot of the same model; the Images\game\type
