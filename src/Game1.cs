@@ -151,7 +151,10 @@ namespace Model3D
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
             // Załadowanie modeli
-            myModel = Content.Load<Model>(GameChoose + "\\" + TypeChoose + "\\" + ModelChoose);
+            // Without a model the exit queued in the constructor ends the viewer before anything
+            // is drawn, so nothing is loaded.
+            if (ModelChoose != null)
+                myModel = Content.Load<Model>(GameChoose + "\\" + TypeChoose + "\\" + ModelChoose);
 
             // Read once after the device exists; a later window resize is not reflected in the
             // projection.

@@ -94,5 +94,23 @@ namespace Model3D.Tests
                 EscapeEnds(viewer);
             }, SampleModel);
         }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("-bogus")]
+        public void EndsAtOnceWithoutArgumentsOrWithOnlyAnUnknownOne(string args)
+        {
+            using (Process viewer = Start(args.Split(' ', StringSplitOptions.RemoveEmptyEntries)))
+            {
+                bool ended = viewer.WaitForExit(10000);
+                if (!ended)
+                {
+                    viewer.Kill();
+                }
+                Assert.True(ended);
+                Assert.Equal(0, viewer.ExitCode);
+                Assert.DoesNotContain("Exception", viewer.StandardOutput.ReadToEnd() + viewer.StandardError.ReadToEnd());
+            }
+        }
     }
 }
