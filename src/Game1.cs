@@ -54,7 +54,7 @@ namespace Model3D
 
         INIFiles IniFile = new INIFiles();
 
-        string path = Path.GetDirectoryName(Assembly.GetAssembly(typeof(Game1)).CodeBase);
+        string path = Path.GetDirectoryName(Assembly.GetAssembly(typeof(Game1)).Location);
 
         /// <summary>
         /// Arguments take the form -model/name, -game/name, -type/name and -ss; any other argument,
@@ -99,9 +99,8 @@ namespace Model3D
                 Exit();
             }
 
-            // CodeBase is a URI, so the "file:\" prefix is stripped to leave a plain folder path
-            // for options.ini.
-            IniFile.iniFile(path.Replace("file:\\", "") + "\\options.ini");
+            // options.ini is read from the folder that holds the program's assembly.
+            IniFile.iniFile(Path.Combine(path, "options.ini"));
 
             // Convert.ToInt32 throws on a non-numeric value in the settings file; there is no
             // fallback beyond the defaults of 600 and 800.
@@ -294,7 +293,7 @@ namespace Model3D
 
                 // The file overwrites any earlier shot of the same model; the Images\game\type
                 // folders must already exist or Save throws.
-                bitmap.Save(path.Replace("file:\\", "") + "\\Images\\" + GameChoose + "\\" + TypeChoose + "\\" + ModelChoose + ".png", System.Drawing.Imaging.ImageFormat.Png);
+                bitmap.Save(Path.Combine(path, "Images", GameChoose, TypeChoose, ModelChoose + ".png"), System.Drawing.Imaging.ImageFormat.Png);
             }
         }
 

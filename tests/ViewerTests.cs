@@ -1,6 +1,7 @@
 #region Using Statements
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -17,6 +18,10 @@ namespace Model3D.Tests
         private static readonly string Folder = Path.GetDirectoryName(typeof(Game1).Assembly.Location);
 
         private static readonly string[] SampleModel = { "-game/Sample", "-type/Shapes", "-model/box" };
+
+        private static readonly string[] SampleModelWithShots = { "-game/Sample", "-type/Shapes", "-model/box", "-ss" };
+
+        private static readonly string ShotFile = Path.Combine(Folder, "Images", "Sample", "Shapes", "box.png");
 
         private static Process Start(params string[] args)
         {
@@ -85,6 +90,45 @@ namespace Model3D.Tests
             Assert.Equal(0, viewer.ExitCode);
         }
 
+        /// <summary>
+        /// Holds P and reads the viewer's own screenshot once it is no longer being written.
+        /// </summary>
+        private static Bitmap TakeShot()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(ShotFile));
+            File.Delete(ShotFile);
+            Hold("p");
+            for (int i = 0; i < 50 && !(File.Exists(ShotFile) && DateTime.Now - File.GetLastWriteTime(ShotFile) > TimeSpan.FromSeconds(1)); i++)
+            {
+                Thread.Sleep(200);
+            }
+            using (Bitmap saved = new Bitmap(ShotFile))
+            {
+                return new Bitmap(saved);
+            }
+        }
+
+        /// <summary>
+        /// The leftmost and rightmost columns and the count of the pixels unlike the background,
+        /// which is read at the top left corner.
+        /// </summary>
+        private static (int Left, int Right, int Area) ModelIn(Bitmap shot)
+        {
+            int background = shot.GetPixel(0, 0).ToArgb();
+            (int Left, int Right, int Area) model = (shot.Width, -1, 0);
+            for (int y = 0; y < shot.Height; y++)
+            {
+                for (int x = 0; x < shot.Width; x++)
+                {
+                    if (shot.GetPixel(x, y).ToArgb() != background)
+                    {
+                        model = (Math.Min(model.Left, x), Math.Max(model.Right, x), model.Area + 1);
+                    }
+                }
+            }
+            return model;
+        }
+
         [Fact]
         public void OpensTheSampleModelAndEscapeEndsIt()
         {
@@ -111,6 +155,83 @@ namespace Model3D.Tests
                 Assert.Equal(0, viewer.ExitCode);
                 Assert.DoesNotContain("Exception", viewer.StandardOutput.ReadToEnd() + viewer.StandardError.ReadToEnd());
             }
+        }
+        [Theory]
+        [InlineData("[MODEL3D]\nwindowWidth=640\nwindowHeight=480\ncolor=black", 640, 480, 0, 0, 0)]
+        [InlineData("[MODEL3D]\ncolor=white", 800, 600, 255, 255, 255)]
+        [InlineData(null, 800, 600, 100, 149, 237)]
+        public void OptionsIniSetsTheWindowSizeAndBackground(string options, int width, int height, int red, int green, int blue)
+        {
+            string optionsFile = Path.Combine(Folder, "options.ini");
+            string shipped = File.ReadAllText(optionsFile);
+            File.Delete(optionsFile);
+            try
+            {
+                if (options != null)
+                {
+                    File.WriteAllText(optionsFile, options);
+                }
+                WithViewer((viewer, window) =>
+                {
+                    using (Bitmap shot = TakeShot())
+                    {
+                        Color background = shot.GetPixel(0, 0);
+                        Assert.Equal((width, height), (shot.Width, shot.Height));
+                        Assert.Equal((red, green, blue), ((int)background.R, (int)background.G, (int)background.B));
+                    }
+                    EscapeEnds(viewer);
+                }, SampleModelWithShots);
+            }
+            finally
+            {
+                File.WriteAllText(optionsFile, shipped);
+            }
+        }
+
+        [Fact]
+        public void PSavesNoScreenshotWithoutSs()
+        {
+            WithViewer((viewer, window) =>
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(ShotFile));
+                File.Delete(ShotFile);
+                Hold("p");
+                Thread.Sleep(1000);
+                Assert.False(File.Exists(ShotFile));
+                EscapeEnds(viewer);
+            }, SampleModel);
+        }
+
+        [Fact]
+        public void HeldKeysChangeWhatIsDrawn()
+        {
+            WithViewer((viewer, window) =>
+            {
+                using (Bitmap start = TakeShot())
+                {
+                    (int Left, int Right, int Area) model = ModelIn(start);
+                    Assert.InRange((model.Left + model.Right) / 2, 390, 410);
+                    Assert.NotEqual(start.GetPixel(0, 0).ToArgb(), start.GetPixel(400, 300).ToArgb());
+
+                    Hold("n");
+                    using (Bitmap lit = TakeShot())
+                    {
+                        Assert.NotEqual(start.GetPixel(400, 300).ToArgb(), lit.GetPixel(400, 300).ToArgb());
+                    }
+
+                    Hold("Left");
+                    (int Left, int Right, int Area) moved = ModelIn(TakeShot());
+                    Assert.True(moved.Left < model.Left && moved.Right < model.Right);
+
+                    Hold("Prior");
+                    (int Left, int Right, int Area) nearer = ModelIn(TakeShot());
+                    Assert.True(nearer.Area > moved.Area);
+
+                    Hold("f");
+                    Assert.True(ModelIn(TakeShot()).Area < nearer.Area);
+                }
+                EscapeEnds(viewer);
+            }, SampleModelWithShots);
         }
     }
 }
