@@ -91,12 +91,21 @@ namespace Model3D.Tests
         }
 
         /// <summary>
+        /// Makes the Images/Sample/Shapes folder that the viewer saves into and removes an earlier
+        /// shot.
+        /// </summary>
+        private static void ClearShot()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(ShotFile));
+            File.Delete(ShotFile);
+        }
+
+        /// <summary>
         /// Holds P and reads the viewer's own screenshot once it is no longer being written.
         /// </summary>
         private static Bitmap TakeShot()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(ShotFile));
-            File.Delete(ShotFile);
+            ClearShot();
             Hold("p");
             for (int i = 0; i < 50 && !(File.Exists(ShotFile) && DateTime.Now - File.GetLastWriteTime(ShotFile) > TimeSpan.FromSeconds(1)); i++)
             {
@@ -156,6 +165,7 @@ namespace Model3D.Tests
                 Assert.DoesNotContain("Exception", viewer.StandardOutput.ReadToEnd() + viewer.StandardError.ReadToEnd());
             }
         }
+
         [Theory]
         [InlineData("[MODEL3D]\nwindowWidth=640\nwindowHeight=480\ncolor=black", 640, 480, 0, 0, 0)]
         [InlineData("[MODEL3D]\ncolor=white", 800, 600, 255, 255, 255)]
@@ -193,8 +203,7 @@ namespace Model3D.Tests
         {
             WithViewer((viewer, window) =>
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(ShotFile));
-                File.Delete(ShotFile);
+                ClearShot();
                 Hold("p");
                 Thread.Sleep(1000);
                 Assert.False(File.Exists(ShotFile));
