@@ -32,7 +32,7 @@ namespace Model3D
 
         private float modelRotation;
 
-        private Vector3 modelPosition = new Vector3(0, 0, 0);
+        private Vector3 modelPosition = Vector3.Zero;
 
         private Vector3 cameraPosition = new Vector3(0, 0, 300);
 
